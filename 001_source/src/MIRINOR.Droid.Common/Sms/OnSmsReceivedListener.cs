@@ -1,0 +1,9 @@
+using System;
+
+namespace MIRINOR.Droid.Common.Sms
+{
+    public interface OnSmsReceivedListener
+    {
+        void onSmsReceived(String otp);
+    }
+}

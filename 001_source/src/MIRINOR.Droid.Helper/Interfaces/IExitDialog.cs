@@ -1,0 +1,7 @@
+namespace MIRINOR.Droid.Helper
+{
+    public interface IExitDialog
+    {
+        void OnExitDialog();
+    }
+}

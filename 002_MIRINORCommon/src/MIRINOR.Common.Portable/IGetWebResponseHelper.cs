@@ -1,0 +1,7 @@
+namespace MIRINOR.Common.Portable
+{
+    public interface IGetWebResponseHelper
+    {
+        string OsType();
+    }
+}
