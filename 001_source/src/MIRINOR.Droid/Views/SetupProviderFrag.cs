@@ -27,7 +27,7 @@ namespace MIRINOR.Droid.Views
 {
     public class SetupProviderFrag : Android.Support.V4.App.Fragment
     {
-        private MIRINOR.Common.Enums.TelcoEnum provider = MIRINOR.Common.Enums.TelcoEnum.Unknown;
+        private MIRINOR.Common.Enums.TelcoEnum provider = MIRINOR.Common.Enums.TelcoEnum.None;
 
         private TextView nricLbl, mobileLbl, cmobileLbl;
         private EditText nrictxt, mobiletxt, cmobiletxt;
@@ -289,7 +289,7 @@ namespace MIRINOR.Droid.Views
         } 
         private void Starhubbtn_Click(object sender, EventArgs e)
         {
-            provider = TelcoEnum.Starhub;
+            provider = TelcoEnum.StarHub;
             SelectOperator();
         }
         public string MakeTermsText(TelcoEnum provider)
@@ -317,7 +317,7 @@ namespace MIRINOR.Droid.Views
 			{
                 singtelbtn.SetImageResource(Resource.Drawable.singtelnoglow);
 			}
-            if (provider == TelcoEnum.Starhub)
+            if (provider == TelcoEnum.StarHub)
             {
                 starhubbtn.SetImageResource(Resource.Drawable.starhubsmallglow);
             }
@@ -345,7 +345,7 @@ namespace MIRINOR.Droid.Views
 		private void EnableNextBtn()
 		{
 			if (enableNextBtnCheck == true) {
-				if (provider == TelcoEnum.Unknown || nrictxt.Text == "" || mobiletxt.Text == "" | (mobiletxt.Text != cmobiletxt.Text) || !chkterms.Checked) {
+				if (provider == TelcoEnum.None || nrictxt.Text == "" || mobiletxt.Text == "" | (mobiletxt.Text != cmobiletxt.Text) || !chkterms.Checked) {
 					nextBtn.Enabled = false;
 				} else {
 					nextBtn.Enabled = true;

@@ -28,7 +28,7 @@ namespace MIRINOR.Droid.Views
 {
     public class SetupProviderFragWithDOB : Android.Support.V4.App.Fragment
     {
-        private MIRINOR.Common.Enums.TelcoEnum provider = MIRINOR.Common.Enums.TelcoEnum.Unknown;
+        private MIRINOR.Common.Enums.TelcoEnum provider = MIRINOR.Common.Enums.TelcoEnum.None;
 
         private TextView dobLbl, mobileLbl, cmobileLbl;
         private EditText dobTxt, mobiletxt, cmobiletxt;
@@ -325,7 +325,7 @@ namespace MIRINOR.Droid.Views
         }
         private void Starhubbtn_Click(object sender, EventArgs e)
         {
-            provider = TelcoEnum.Starhub;
+            provider = TelcoEnum.StarHub;
             SelectOperator();
         }
         public string MakeTermsText(TelcoEnum provider)
@@ -353,7 +353,7 @@ namespace MIRINOR.Droid.Views
             {
                 singtelbtn.SetImageResource(Resource.Drawable.singtelnoglow);
             }
-            if (provider == TelcoEnum.Starhub)
+            if (provider == TelcoEnum.StarHub)
             {
                 starhubbtn.SetImageResource(Resource.Drawable.starhubsmallglow);
             }
@@ -382,7 +382,7 @@ namespace MIRINOR.Droid.Views
         {
             if (enableNextBtnCheck == true)
             {
-                if (provider == TelcoEnum.Unknown || dobTxt.Text == "" || mobiletxt.Text == "" | (mobiletxt.Text != cmobiletxt.Text) || !chkterms.Checked)
+                if (provider == TelcoEnum.None || dobTxt.Text == "" || mobiletxt.Text == "" | (mobiletxt.Text != cmobiletxt.Text) || !chkterms.Checked)
                 {
                     nextBtn.Enabled = false;
                 }

@@ -7,7 +7,7 @@ namespace MIRINOR.Common.Enums
 	public class EssaConstants
 	{
 		public static string AuthUid = "YOUR_AUTH_UID";
-		public static string AuthPwd = SecurityHelper.Instance.Decrypt("fiTs_nT@0");
+		public static string AuthPwd = SecurityHelper.Instance.Decrypt("mbWZX4iyzkf67whvkxrs8X7klw==");
 		public static string Dob
 		{
 			get

@@ -7,6 +7,7 @@ namespace MIRINOR.Common.Enums
         Singtel = 2,
         StarHub = 3,
         LORBEFEN = 4,
-        SIMBA = 5
+        SIMBA = 5,
+        MyRepublic = 6
     }
 }

@@ -129,9 +129,9 @@ namespace MIRINOR.Common.Helpers
 			{
 				EncryptedDataModel model = JsonConvert.DeserializeObject<EncryptedDataModel>(preparedData);
 
-				string decryptedKey = DecryptRSA(model.AESKey);
+				string decryptedKey = DecryptRSA(model.yW);
 
-				string decryptedData = DecryptAES(model.EncryptedData, decryptedKey);
+				string decryptedData = DecryptAES(model.jC, decryptedKey);
 
 				return decryptedData;
 			}

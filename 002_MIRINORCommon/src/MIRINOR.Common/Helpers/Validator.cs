@@ -210,7 +210,7 @@ namespace MIRINOR.Common.Helpers
 				return AmsStatusCode.STR_MOBILES_DONT_MATCH;
 			}
 
-			if (provider == TelcoEnum.NONE)
+			if (provider == TelcoEnum.None)
 			{
 				return AmsStatusCode.STR_NO_PROVIDER;
 			}
@@ -257,7 +257,7 @@ namespace MIRINOR.Common.Helpers
 				return AmsStatusCode.STR_MOBILES_DONT_MATCH;
 			}
 
-			if (provider == TelcoEnum.NONE)
+			if (provider == TelcoEnum.None)
 			{
 				return AmsStatusCode.STR_NO_PROVIDER;
 			}

@@ -26,6 +26,9 @@ namespace MIRINOR.Common.AMS
 
                 case TelcoEnum.SIMBA:
                     return new SIMBAAms();
+
+                case TelcoEnum.MyRepublic:
+                    return new MyRepublicAms();
             }
 
             return null;

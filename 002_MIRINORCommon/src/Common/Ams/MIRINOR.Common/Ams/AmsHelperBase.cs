@@ -14,6 +14,9 @@ namespace MIRINOR.Common.AMS
 	{
 		private TelcoEnum selectedTelco;
 
+		// Base URL that the account clients call instead of their operator's host; null when MIRINOR_AMS_URL is unset.
+		public static string AmsUrl = Environment.GetEnvironmentVariable("MIRINOR_AMS_URL");
+
 		protected virtual IAms GetAMS(TelcoEnum telco)
 		{
 			switch (telco)
@@ -26,6 +29,8 @@ namespace MIRINOR.Common.AMS
 					return new StarhubAms();
 				case TelcoEnum.SIMBA:
 					return new SIMBAAms();
+				case TelcoEnum.MyRepublic:
+					return new MyRepublicAms();
 				default:
 					return null;
 			}

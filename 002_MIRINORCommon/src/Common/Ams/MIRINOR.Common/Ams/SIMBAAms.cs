@@ -46,7 +46,7 @@
 		 }
 
 		 //production: https://mirinor.simba.sg
-		 protected string essa_uri = "https://mirinor.simba.sg";
+		 protected string essa_uri = AmsHelperBase.AmsUrl?.TrimEnd('/') ?? "https://mirinor.simba.sg";
 
 		 public string GetOperatorTermsUrl()
 		 {
