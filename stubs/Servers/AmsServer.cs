@@ -60,7 +60,8 @@ namespace MIRINOR.Stubs.Servers
 
         private void SendOtp(Account account)
         {
-            account.SuccessCode = RandomText(10, "0123456789ABCDEF");
+            // One success code a registration: a resent OTP keeps it, a validated one ends it.
+            account.SuccessCode ??= RandomText(10, "0123456789ABCDEF");
             account.Otp = RandomNumberGenerator.GetInt32(1000000).ToString("D6");
             var sms = new Sms(OperatorNumbers.contactNumbers[0], account.Mobile,
                 "Your Wireless@SG One-Time Password (OTP) is " + account.Otp + ". It is valid for 5 minutes.");
