@@ -1,5 +1,6 @@
-// The stand-in servers' launcher: `ams PORT` starts the stand-in account server on 127.0.0.1:PORT
-// and runs until it is stopped (Ctrl+C).
+// The stand-in servers' launcher: `ams PORT` starts the stand-in account server on 127.0.0.1:PORT,
+// `content PORT FOLDER` the content server with the content in FOLDER, `diagnostics PORT` the
+// diagnostics endpoints; each runs until it is stopped (Ctrl+C).
 namespace MIRINOR.Stubs.Servers
 {
     public static class Program
@@ -14,8 +15,20 @@ namespace MIRINOR.Stubs.Servers
                     server = new AmsServer(port);
                     Console.WriteLine("Stand-in account server on " + ((AmsServer)server).Url);
                     break;
+                case "content":
+                    var content = new ContentServer(port);
+                    content.Load(args[2]);
+                    server = content;
+                    Console.WriteLine("Stand-in content server: UpgradeManager.urlpath = " + content.ContentUrl);
+                    break;
+                case "diagnostics":
+                    var diagnostics = new DiagnosticsServer(port);
+                    server = diagnostics;
+                    Console.WriteLine("Stand-in diagnostics: FORMSSG_URL = " + diagnostics.FormSgUrl);
+                    Console.WriteLine("GFORMS_URL = " + diagnostics.GoogleFormUrl + ", urlpath = " + diagnostics.SpeedTestUrl);
+                    break;
                 default:
-                    Console.Error.WriteLine("usage: Servers ams PORT");
+                    Console.Error.WriteLine("usage: Servers ams PORT | content PORT FOLDER | diagnostics PORT");
                     Environment.Exit(2);
                     return;
             }

@@ -15,14 +15,15 @@ namespace MIRINOR.Common.Manager
 	{
 		private static IGetWebResponseHelper GetWebResponseHelper;
 
-		public const string GFORMS_URL = "https://docs.google.com/forms/d/e/YOUR_FORM_ID/formResponse";
+		public static string GFORMS_URL = "https://docs.google.com/forms/d/e/YOUR_FORM_ID/formResponse";
 		public const string GFORMS_ELE_NAME = "entry.676404831";
-		public const string FORMSSG_URL = "https://form.gov.sg/api/v3/forms/YOUR_FORM_ID/submissions/email?captchaResponse=null";
+		public static string FORMSSG_URL = "https://form.gov.sg/api/v3/forms/YOUR_FORM_ID/submissions/email?captchaResponse=null";
 		public const string FORMSSG_BODY_FORMAT = "{{\"responses\":[{{\"_id\":\"5bee55c4ccecca000fd23ac4\",\"question\":\"Long Text\",\"fieldType\":\"textarea\",\"answer\":\"{0}\"}}]}}";
 		public const string FORMSSG_BODY_KEY = "body";
 		private const long TimeOutValue = 10000;
 
 		public static string urlpath = "https://diagnostic-test.example/file1mb.png";
+		public static string[] amshosts = { "web.m1net.com.sg", "api.wifi.starhub.net.sg", "singtel-mirinor.singtel.com" };
 
 		private static bool useFormsSG = true;
 		private static readonly string ErrorString = "Error";
@@ -95,7 +96,7 @@ namespace MIRINOR.Common.Manager
 			try
 			{
 				System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
-				System.Net.NetworkInformation.PingReply pingResult = ping.Send("web.m1net.com.sg");
+				System.Net.NetworkInformation.PingReply pingResult = ping.Send(amshosts[0]);
 				if (pingResult.RoundtripTime < TimeOutValue && pingResult.RoundtripTime > 0)
 				{
 					item.ams_m1_ping = pingResult.RoundtripTime.ToString() + " ms";
@@ -105,7 +106,7 @@ namespace MIRINOR.Common.Manager
 					item.ams_m1_ping = ErrorString;
 				}
 
-				pingResult = ping.Send("api.wifi.starhub.net.sg");
+				pingResult = ping.Send(amshosts[1]);
 				if (pingResult.RoundtripTime < TimeOutValue && pingResult.RoundtripTime > 0)
 				{
 					item.ams_starhub_ping = pingResult.RoundtripTime.ToString() + " ms";
@@ -115,7 +116,7 @@ namespace MIRINOR.Common.Manager
 					item.ams_starhub_ping = ErrorString;
 				}
 
-				pingResult = ping.Send("singtel-mirinor.singtel.com");
+				pingResult = ping.Send(amshosts[2]);
 				if (pingResult.RoundtripTime < TimeOutValue && pingResult.RoundtripTime > 0)
 				{
 					item.ams_singtel_ping = pingResult.RoundtripTime.ToString() + " ms";

@@ -199,7 +199,8 @@ namespace MIRINOR.Common.Manager
           {
 				return false;
           }
-			if (LocationHelper.distance(savedlat, savedlng, lat, lng, 'K') <= distanceoffset)
+			double moved = LocationHelper.distance(savedlat, savedlng, lat, lng, 'K');
+			if (moved != -1 && moved <= distanceoffset)
 			{
 				return false;
 			}
