@@ -14,14 +14,12 @@ using Android.Text;
 using Android.Content;
 using MIRINOR.Common.Enums;
 using Android.Text.Method;
-using MIRINOR.Droid.Adapters;
 using MIRINOR.Common.Portable;
 using Android.Net;
 using MIRINOR.Droid.Helper;
 using MIRINOR.Common.AMS;
 using MIRINOR.Common.Model;
 using Android.Net.Wifi;
-using MIRINOR.Droid.Network;
 using MIRINOR.Common.Service;
 namespace MIRINOR.Droid.Views
 {

@@ -101,7 +101,7 @@ namespace MIRINOR.Droid.Views
                 return;
             }
             }
-            if (!Validator.validatePassPhrase(pass))
+            if (!Validator.validatePassPhrase(new string(pass)))
             {
                 ToastHelper.ShowMessage("The passphrase does not meet the requirements. It should be 8 characters containing at least one number and one letter");
                 return;

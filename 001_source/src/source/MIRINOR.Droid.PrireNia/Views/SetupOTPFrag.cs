@@ -220,7 +220,8 @@ namespace MIRINOR.Droid.Views
 
         public void onSmsReceived(string message)
         {
-
+            pinView.Value = message;
+            PINListener.OtpValue = message;
         }
 
     }

@@ -187,6 +187,7 @@ namespace MIRINOR.Droid.Views
         {
             smsReceiver = new SmsReceiver();
             smsReceiver.setOnSmsReceivedListener(this);
+            RegisterReceiver(smsReceiver, new IntentFilter("android.provider.Telephony.SMS_RECEIVED"));
         }
 
         public void onSmsReceived(string otp)
