@@ -541,8 +541,10 @@ namespace AndroidDevice
             }
         }
 
-        // Background work shows as pool threads busy beyond those busy before the app started.
-        private bool Settled() => Looper.Idle && ThreadPool.PendingWorkItemCount == 0 && BusyThreads() <= busyBefore;
+        // Background work shows as pool threads busy beyond those busy before the app started, or as an
+        // open progress dialog, which the app shows while its work runs.
+        private bool Settled() => Looper.Idle && ThreadPool.PendingWorkItemCount == 0 && BusyThreads() <= busyBefore
+            && !dialogs.ToArray().Any(d => d is ProgressDialog);
 
         private static int BusyThreads()
         {

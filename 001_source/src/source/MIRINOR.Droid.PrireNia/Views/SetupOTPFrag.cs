@@ -86,6 +86,8 @@ namespace MIRINOR.Droid.Views
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            Activity.RunOnUiThread(() =>
+            {
             countdown--;
             if (countdown == 0)
             {
@@ -99,6 +101,7 @@ namespace MIRINOR.Droid.Views
                 resendbtn.Text = "Resend SMS OTP in";
                 resendBtn2.Text = countdown + "s";
             }
+            });
         }
 
         private void UnhookTimer()
