@@ -38,6 +38,7 @@ namespace MIRINOR.Common.Tests
         {
             process.Kill();
             process.WaitForExit();
+            Directory.Delete(Path.GetDirectoryName(maildir), true);
         }
     }
 }

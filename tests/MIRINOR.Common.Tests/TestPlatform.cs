@@ -8,7 +8,13 @@ namespace MIRINOR.Common.Tests
     // settings in memory, a network that can be switched off and a fixed device id.
     public class TestPlatform : IFileNativeHelper, ISettings, INetworkInfo, IDeviceManager
     {
-        public string BasePath = Directory.CreateTempSubdirectory("wsg").FullName;
+        private static readonly string Root = Directory.CreateTempSubdirectory("wsg").FullName;
+        public string BasePath = Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
+
+        static TestPlatform()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Directory.Delete(Root, true);
+        }
         public string BundlePath;
         public bool Online = true, WiFi = true;
         public string DeviceId = "8f3a61c0d2b4e597";
