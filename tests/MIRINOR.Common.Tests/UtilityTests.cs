@@ -98,5 +98,44 @@ namespace MIRINOR.Common.Tests
             DeviceManager.Init(null);
             Assert.Equal("053786654500000000000000", DeviceManager.GetTransId());
         }
+
+        [Fact]
+        public void DebugLogPrintsFromItsLevelUpAndNothingWhenOff()
+        {
+            var console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                DebugLog.Init(null, true, DebugLogLevel.WARN);
+                DebugLog.Log("quiet", DebugLogLevel.INFO);
+                DebugLog.Log("loud", DebugLogLevel.ERROR);
+                DebugLog.Init(null, true, DebugLogLevel.OFF);
+                DebugLog.Log("off", DebugLogLevel.FATAL);
+            }
+            finally
+            {
+                Console.SetOut(console);
+                DebugLog.Init(null, true, DebugLogLevel.INFO);
+            }
+            Assert.Equal(new[] { "[E]      loud" }, output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.Substring(l.IndexOf('[')).TrimEnd()));
+        }
+
+        [Fact]
+        public void PortableRegistriesReachTheCallersImplementations()
+        {
+            var platform = TestPlatform.Register();
+            PreferenceHelper.Append("hotspots", "a");
+            PreferenceHelper.Append("hotspots", "b");
+            Assert.Equal("a|b", PreferenceHelper.GetValueOrDefault<string>("hotspots"));
+            Assert.True(FileNativeHelper.SaveBaseFile("Content/x.txt", "saved"));
+            Assert.Equal("saved", FileNativeHelper.ReadBaseFile("Content/x.txt", false));
+            Assert.Equal("", FileNativeHelper.ReadBaseFile("Content/x.txt", true));
+            Assert.Equal(new Uri("ms-appx:///Assets/faq.json"), FileNativeHelper.GenerateOSUri("faq.json"));
+            platform.Online = false;
+            Assert.False(NetInfo.HasNetworkConnection);
+            PreferenceHelper.Clear();
+            Assert.Equal("none", PreferenceHelper.GetValueOrDefault("hotspots", "none"));
+        }
     }
 }
