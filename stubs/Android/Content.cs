@@ -151,27 +151,20 @@ namespace Android.Content
 
     public interface ISharedPreferences
     {
-        IDictionary<string, object> All { get; }
         bool Contains(string key);
         ISharedPreferencesEditor Edit();
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
-        int GetInt(string key, int defValue);
         long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
     }
 
     public interface ISharedPreferencesEditor
     {
-        void Apply();
         ISharedPreferencesEditor Clear();
         bool Commit();
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
-        ISharedPreferencesEditor PutInt(string key, int value);
         ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
-        ISharedPreferencesEditor Remove(string key);
     }
 }
 
@@ -239,7 +232,7 @@ namespace Android.Net
         public override string ToString() => uri;
     }
 
-    public enum ConnectivityType { Mobile = 0, Wifi = 1 }
+    public enum ConnectivityType { Wifi = 1 }
 
     public class ConnectivityManager : Java.Lang.Object
     {

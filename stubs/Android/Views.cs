@@ -278,7 +278,7 @@ namespace Android.Views
 namespace Android.Views.InputMethods
 {
     [Flags]
-    public enum HideSoftInputFlags { None = 0 }
+    public enum HideSoftInputFlags { }
 
     public class InputMethodManager : Java.Lang.Object
     {
@@ -390,7 +390,7 @@ namespace Android.Widget
         public long MinDate { get; set; } = long.MinValue;
     }
 
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Long = 1 }
 
     public class Toast : Java.Lang.Object
     {

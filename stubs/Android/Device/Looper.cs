@@ -60,22 +60,6 @@ namespace AndroidDevice
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (OnThread)
-            {
-                d(state);
-                return;
-            }
-            using (var done = new ManualResetEventSlim())
-            {
-                Post(() => { try { d(state); } finally { done.Set(); } });
-                done.Wait();
-            }
-        }
-
-        public override SynchronizationContext CreateCopy() => this;
-
         internal void Quit() => queue.CompleteAdding();
     }
 }

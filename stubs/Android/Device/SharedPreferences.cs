@@ -25,17 +25,10 @@ namespace AndroidDevice
                 values[(string)e.Attribute("name")] = e.Name.LocalName switch
                 {
                     "boolean" => bool.Parse(value),
-                    "int" => int.Parse(value, CultureInfo.InvariantCulture),
                     "long" => long.Parse(value, CultureInfo.InvariantCulture),
-                    "float" => float.Parse(value, CultureInfo.InvariantCulture),
                     _ => (object)e.Value,
                 };
             }
-        }
-
-        public IDictionary<string, object> All
-        {
-            get { lock (values) return new Dictionary<string, object>(values); }
         }
 
         public bool Contains(string key)
@@ -49,8 +42,6 @@ namespace AndroidDevice
         }
 
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-        public float GetFloat(string key, float defValue) => Get(key, defValue);
-        public int GetInt(string key, int defValue) => Get(key, defValue);
         public long GetLong(string key, long defValue) => Get(key, defValue);
         public string GetString(string key, string defValue) => Get(key, defValue);
 
@@ -63,9 +54,7 @@ namespace AndroidDevice
             {
                 string s => new XElement("string", new XAttribute("name", kv.Key), s),
                 bool b => new XElement("boolean", new XAttribute("name", kv.Key), new XAttribute("value", b ? "true" : "false")),
-                int i => new XElement("int", new XAttribute("name", kv.Key), new XAttribute("value", i)),
                 long l => new XElement("long", new XAttribute("name", kv.Key), new XAttribute("value", l)),
-                float f => new XElement("float", new XAttribute("name", kv.Key), new XAttribute("value", f.ToString(CultureInfo.InvariantCulture))),
                 _ => throw new InvalidCastException(kv.Value.GetType().Name),
             }));
             new XDocument(map).Save(file);
@@ -75,7 +64,6 @@ namespace AndroidDevice
         {
             private readonly SharedPreferences owner;
             private readonly Dictionary<string, object> changes = new Dictionary<string, object>();
-            private readonly HashSet<string> removed = new HashSet<string>();
             private bool clear;
 
             internal Editor(SharedPreferences owner) { this.owner = owner; }
@@ -87,16 +75,8 @@ namespace AndroidDevice
             }
 
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
-            public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
             public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-            public ISharedPreferencesEditor PutString(string key, string value) => value == null ? Remove(key) : Put(key, value);
-
-            public ISharedPreferencesEditor Remove(string key)
-            {
-                removed.Add(key);
-                return this;
-            }
+            public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
 
             public ISharedPreferencesEditor Clear()
             {
@@ -109,14 +89,11 @@ namespace AndroidDevice
                 lock (owner.values)
                 {
                     if (clear) owner.values.Clear();
-                    foreach (var key in removed) owner.values.Remove(key);
                     foreach (var kv in changes) owner.values[kv.Key] = kv.Value;
                     owner.Save();
                 }
                 return true;
             }
-
-            public void Apply() => Commit();
         }
     }
 }
