@@ -13,7 +13,7 @@ namespace MIRINOR.Stubs.Servers
 {
     public class ContentServer : StubHttpServer
     {
-        // The public half of SecurityHelperBase's content key (X.509 SubjectPublicKeyInfo, base64).
+        // The public half of the content key whose private half the app is handed (examples/ContentExample/content-key.txt).
         public const string PublicKey = "MIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAuZPl+sQnEQfZicaz5W+2kI5Q3DkHdsgMoAnnvl6r1KZfYAbxyH2maLScvgt+BSaxAqgHqBzbqv+LmCqk5CRt8+G+ndqgya5I1rxCtZfX8dyvceJTUGMAJo5LfP0xsDMlUdeAQBHR+WJ2bGrjYxYO2jQXSU6RATTu8VRNZQiuUlHjw4pavfaQdM/fXo8YEBM7ob3HXbrv/IxkVu3N5pfkh9zmf6Sgymd91BDCmG9eYxAdy8HGPUUALo/yOWaOuGMbMaMF1bauyWQQhqDWtxNFXBaKZqn9JmkKx/XwJQJ5SqUQE9hrNdkdvmSrSL85NHLlNB4hhvJSOjBEah5jJ6lIowIDAQAB";
         public const string ContentPath = "files/app_2_0";
 

@@ -1,4 +1,5 @@
 using MIRINOR.Common.Enums;
+using MIRINOR.Common.Helpers;
 using MIRINOR.Common.Manager;
 using MIRINOR.Stubs.Servers;
 using Xunit;
@@ -21,6 +22,7 @@ namespace MIRINOR.Common.Tests
         public void Dispose()
         {
             UpgradeManager.urlpath = urlpath;
+            WebHelper.Init(null);
             server.Dispose();
             Directory.Delete(platform.BasePath, true);
         }
@@ -44,6 +46,8 @@ namespace MIRINOR.Common.Tests
         {
             Assert.True(AppUpdateManager.CheckUpdateUrl(OSType.Windows, "https://downloads.example/WirelessSG/WirelessSGxV3101000.zip"));
             Assert.False(AppUpdateManager.CheckUpdateUrl(OSType.Windows, "https://downloads.example/Other/WirelessSGxV3101000.zip"));
+            Assert.False(AppUpdateManager.CheckUpdateUrl(OSType.Windows, "https://downloads.example.net/WirelessSG/WirelessSGxV3101000.zip"));
+            Assert.False(AppUpdateManager.CheckUpdateUrl(OSType.Windows, "http://downloads.example/WirelessSG/WirelessSGxV3101000.zip"));
             Assert.False(AppUpdateManager.CheckUpdateUrl(OSType.Windows, ""));
             Assert.False(AppUpdateManager.CheckUpdateUrl(OSType.Linux, "https://downloads.example/WirelessSG/WirelessSGxV3101000.zip"));
         }
@@ -54,6 +58,10 @@ namespace MIRINOR.Common.Tests
             Assert.True(AppUpdateManager.IsForceUpdateEnabled(OSType.Windows));
             Assert.False(AppUpdateManager.IsForceUpdateEnabled(OSType.Android));
             Assert.False(AppUpdateManager.IsForceUpdateEnabled(OSType.Mac));
+            WebHelper.Init(platform);
+            Assert.True(AppUpdateManager.IsForceUpdateEnabled(OSType.Windows));
+            server.Put("appversions.txt", new byte[0]);
+            Assert.False(AppUpdateManager.IsForceUpdateEnabled(OSType.Windows));
         }
     }
 }

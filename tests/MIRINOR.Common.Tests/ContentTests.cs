@@ -21,6 +21,7 @@ namespace MIRINOR.Common.Tests
         {
             Reset();
             UpgradeManager.urlpath = server.ContentUrl;
+            SecurityHelperBase.ContentKey = File.ReadAllText(Path.Combine(SampleContent, "..", "content-key.txt"));
         }
 
         public void Dispose()
@@ -126,6 +127,10 @@ namespace MIRINOR.Common.Tests
             Assert.False(UpgradeManager.PrepareSystem(true));
             Assert.False(File.Exists(Saved("version.txt")));
             Assert.Empty(HotspotManager.GetHotspots());
+
+            server.Publish(Sample("2.0.0.4").ToString());
+            SecurityHelperBase.ContentKey = null; // none built in
+            Assert.False(UpgradeManager.PrepareSystem(true));
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace MIRINOR.Common.Tests
             DiagnosticsManager.GFORMS_URL = googleForm;
             DiagnosticsManager.urlpath = urlpath;
             DiagnosticsManager.amshosts = amshosts;
+            DiagnosticsManager.Init(null);
             server.Dispose();
         }
 
@@ -72,7 +73,9 @@ namespace MIRINOR.Common.Tests
             var item = Item(DiagnosticsItem.WIFI_NETWORK);
             Assert.True(DiagnosticsManager.SubmitDiagnostics(item));
             Assert.True(DiagnosticsManager.SubmitToGoogleForm(item));
-            Assert.Equal(new[] { "FormSG", "Google" }, server.Submissions.Select(s => s.Form));
+            DiagnosticsManager.Init(new TestPlatform());
+            Assert.True(DiagnosticsManager.SubmitDiagnostics(item));
+            Assert.Equal(new[] { "FormSG", "Google", "FormSG" }, server.Submissions.Select(s => s.Form));
             Assert.All(server.Submissions, s => Assert.Equal(item.GetInfoDict(), s.Info));
 
             Assert.False(DiagnosticsManager.SubmitDiagnostics(null));
@@ -80,7 +83,7 @@ namespace MIRINOR.Common.Tests
             DiagnosticsManager.GFORMS_URL = server.Url + "forms/d/e/unknown/formResponse";
             Assert.False(DiagnosticsManager.SubmitDiagnostics(item));
             Assert.False(DiagnosticsManager.SubmitToGoogleForm(item));
-            Assert.Equal(2, server.Submissions.Count);
+            Assert.Equal(3, server.Submissions.Count);
         }
 
         [Fact]

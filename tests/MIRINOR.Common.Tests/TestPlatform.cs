@@ -5,8 +5,8 @@ using MIRINOR.Common.Portable;
 namespace MIRINOR.Common.Tests
 {
     // The portable implementations that a caller of the library hands in: files in a folder,
-    // settings in memory, a network that can be switched off and a fixed device id.
-    public class TestPlatform : IFileNativeHelper, ISettings, INetworkInfo, IDeviceManager
+    // settings in memory, a network that can be switched off, a fixed device id and its web response helper.
+    public class TestPlatform : IFileNativeHelper, ISettings, INetworkInfo, IDeviceManager, IGetWebResponseHelper
     {
         private static readonly string Root = Directory.CreateTempSubdirectory("wsg").FullName;
         public string BasePath = Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
@@ -33,6 +33,7 @@ namespace MIRINOR.Common.Tests
         }
 
         public OSType GetOSType() => OSType.Linux;
+        public string OsType() => GetOSType().ToString();
         public string GetSeparator() => "/";
         public string GetBasePath() => BasePath;
         public string GetBundlePath() => BundlePath;

@@ -40,6 +40,7 @@ namespace MIRINOR.Common.Tests
             Assert.True(ServiceLayer.validateGovEmail("tan_ah_kow@tech.gov.sg"));
             Assert.False(ServiceLayer.validateGovEmail("tan@gmail.com"));
             Assert.False(ServiceLayer.validateGovEmail("tan@gov.sg.com"));
+            Assert.False(ServiceLayer.validateGovEmail("tan@notgov.sg"));
             Assert.True(Validator.validateMaxAndMinNSN("91234567", 8, 8));
             Assert.False(Validator.validateMaxAndMinNSN("9123456", 8, 8));
         }
@@ -88,7 +89,9 @@ namespace MIRINOR.Common.Tests
         {
             var config = new RemoteWifiConfig { username = "wsg1234@wsg", password = "s3cret" };
             var enc = SecurityHelper.Instance.EncryptWifiConfig(config, "abcd1234".ToCharArray());
-            Assert.Equal(enc, SecurityHelper.Instance.EncryptWifiConfig(config, "abcd1234"));
+            var again = SecurityHelper.Instance.EncryptWifiConfig(config, "abcd1234");
+            Assert.NotEqual(Convert.FromBase64String(enc).Take(28), Convert.FromBase64String(again).Take(28)); // a salt and nonce of its own
+            Assert.Equal(config.password, SecurityHelper.Instance.DecryptWifiConfig(again, "abcd1234").password);
             var back = SecurityHelper.Instance.DecryptWifiConfig(enc, "abcd1234");
             Assert.Equal(config.username, back.username);
             Assert.Equal(config.password, back.password);

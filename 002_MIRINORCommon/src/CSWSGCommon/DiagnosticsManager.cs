@@ -225,7 +225,7 @@ namespace MIRINOR.Common.Manager
 				request.Content.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse("multipart/form-data; boundary=----WebKitFormBoundary7MA4YWxkTrZu0gW");
 
 				HttpResponseMessage response = null;
-				if (GetWebResponseHelper == null)
+				if (GetWebResponseHelper == null || GetWebResponseHelper.OsType() != AppVersionItem.Windows)
 				{
 					response = HttpCl.SendAsync(request).Result;
 				}

@@ -145,9 +145,9 @@ namespace MIRINOR.Common.Manager
 			}
 			
 			bool isOk=false;
-			if(chkUrl!=null && srcUrl !=null && chkUrl.Segments.Length==srcUrl.Segments.Length)
+			if(chkUrl!=null && srcUrl !=null && chkUrl.Scheme==srcUrl.Scheme && chkUrl.Authority==srcUrl.Authority && chkUrl.Segments.Length==srcUrl.Segments.Length)
 			{
-				//compare the path segments
+				//same scheme and host; compare the path segments
 				isOk = true;
 				for(int i=0;i< chkUrl.Segments.Length -1; i++)
 				{
@@ -170,16 +170,23 @@ namespace MIRINOR.Common.Manager
 
             var response = WebHelper.GetwebResponse(stringUrl);
 
-            List<AppVersionItem> items = JsonConvert.DeserializeObject<List<AppVersionItem>>(response);
-            foreach(var item in items)
+            try
             {
-				if (item.ostype.ToLower() == uos.ToString().ToLower()){
-					if(item.forceupdate == "True")
-					{
-						return true;
+                List<AppVersionItem> items = JsonConvert.DeserializeObject<List<AppVersionItem>>(response);
+                foreach(var item in items)
+                {
+					if (item.ostype.ToLower() == uos.ToString().ToLower()){
+						if(item.forceupdate == "True")
+						{
+							return true;
+						}
+						return false;
 					}
-					return false;
-				}
+                }
+            }
+            catch(Exception)
+            {
+                //no versions could be read: the request failed, or the body is empty or not JSON
             }
 
             return false;

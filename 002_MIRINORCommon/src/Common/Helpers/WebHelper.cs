@@ -71,7 +71,7 @@ namespace MIRINOR.Common.Helpers
 
 				Stream lxResponse = null;
 
-				if (GetWebResponseHelper == null)
+				if (GetWebResponseHelper == null || GetWebResponseHelper.OsType() != AppVersionItem.Windows)
 				{
 					DebugLog.Log("Save Image - Default GetWebResponse called.", DebugLogLevel.DEBUG);
 					try
@@ -202,7 +202,7 @@ namespace MIRINOR.Common.Helpers
 			string responseStr = "";
 			if (NetInfo.HasNetworkConnection || NetInfo.IsWiFiConnected)
 			{
-				if (GetWebResponseHelper == null)
+				if (GetWebResponseHelper == null || GetWebResponseHelper.OsType() != AppVersionItem.Windows)
 				{
 					DebugLog.Log("Default GetWebResponse called.", DebugLogLevel.DEBUG);
 					try

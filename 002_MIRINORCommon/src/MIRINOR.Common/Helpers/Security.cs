@@ -16,7 +16,11 @@ namespace MIRINOR.Common.Helpers
 {
 	public class SecurityHelperBase
 	{
-		protected readonly string RSApKey;
+		// The private half of the content key (PKCS#1, base64) that opens downloaded content (DecryptPreparedData):
+		// never built in; the app hands it in, or it is read from MIRINOR_CONTENT_KEY.
+		public static string ContentKey = Environment.GetEnvironmentVariable("MIRINOR_CONTENT_KEY");
+
+		protected string RSApKey => ContentKey;
 
 		protected readonly string B64key;
 
@@ -40,8 +44,6 @@ namespace MIRINOR.Common.Helpers
 
 		public SecurityHelperBase()
 		{
-			RSApKey = "MIIEpAIBAAKCAQEAuZPl+sQnEQfZicaz5W+2kI5Q3DkHdsgMoAnnvl6r1KZfYAbxyH2maLScvgt+BSaxAqgHqBzbqv+LmCqk5CRt8+G+ndqgya5I1rxCtZfX8dyvceJTUGMAJo5LfP0xsDMlUdeAQBHR+WJ2bGrjYxYO2jQXSU6RATTu8VRNZQiuUlHjw4pavfaQdM/fXo8YEBM7ob3HXbrv/IxkVu3N5pfkh9zmf6Sgymd91BDCmG9eYxAdy8HGPUUALo/yOWaOuGMbMaMF1bauyWQQhqDWtxNFXBaKZqn9JmkKx/XwJQJ5SqUQE9hrNdkdvmSrSL85NHLlNB4hhvJSOjBEah5jJ6lIowIDAQABAoIBAD9fTi3wRhb+wz7VaCF1oLaEowBRSUc60XTlbQoJckxP9EnqlS6OGgGvi8cqTYKcz93EW7kBAdLHKXhxN5XhCts5v8pQGpBEwAL0jyNMEyY44oDVdPYCmM6R0R2BqTIuhRQJr3Yxn661/RLQ/Y2cvr2tBDa4abQry10GGNfjuwPI9jsAfiyjyuqKtHzV1zBRDJ1hJGWrF9CqHf6GzaZXlE58K8JnUB6HlAhjYIo2HzAq9bIstKk92fuNiIQ6jJgACtc0+ZJyqL356q+XrEJfCPqwIrYpQdCuJymcHy0qE1vUgfH6ARUek3W1QZMncLXMDtKd+E02wr+yhM897ROzKyECgYEA4MjauZUtXN/X44pEIRfybYg6YWry91mOWh+X13aUmbossLCSzCNNxF27qwuZ3Oqrn0rMrRsVCKZZ7P7/ZCkao6FyYV2eRiC7ZaXB9M0UdBYz+viqlORG9CuFQSgjJQlNT/1jZUE4mhUwVWeX0VluwYBq93odLS8V2jEfrFE04eUCgYEA01k7E+Z22OoOAMatStBRhg2kgS+v4xa7EdmTCzKA/zz1mFYDHUpzJX2Rhh9ECL32KD4JMrA6dCcrfvZgM7oxsboDJycDvJy7a2YVJlchJCld5m3/f8Eaoc0KUf+mLMriXjwdOtvJLxoqajCqLOikdVgif7aMk9WOH7aPwR0wd+cCgYEA3OmIzEqnwlbbPWxteHiocK0pcwRAtIb3N+tEtyR69nnZ4ewm2Sj5DLtx7LACDvMyp+JDNP0gtteGGTyikjUzUQ0h9D6lhhY1FbjJ3WSPbWdEvqoUOy/964m59EcWAxgZOzuzq5dloUihr82Xjs9t4g3rEjyY4AceWslcb2V/q2ECgYEAwOE0W0r+t6OTN/4ZdKd9XxvgP83ndRXvj7DC03s54rYdZPNKUFb7kwFv57ls+5VxqvRCrLHMBukgdvQeg9avN4WNDxQ6As3+9Vrqfl0R79CY040bmdn/lh5sBr2LSGG4CUxPWMHwbz4v602SYP3H6ReQFIHi9Z/13tdbhmA/NY0CgYA86KplazoQe77smGPGRiw5ECUjrsWrmEX2uC1s/NWjEZ9izxf5AIUT9g4GiYRTz/oc/Zo/IbBLxy/nb8qUeTDrsLbUSJAg21TwBBtVev0iqjiyBwAk45J5ujhTkwzWc+gxEMNoZ0SeDPPLt3GaQW+DJrxFGkR3IY4IN/SGKieMqg==";
-
 			// base64 key for aes
 			B64key = "YOUR_AES_KEY_HERE";
 
@@ -281,21 +283,22 @@ namespace MIRINOR.Common.Helpers
 
 			return result;
 		}
+		// Each message gets a salt (16 bytes) and a nonce (12 bytes) of its own, written before the ciphertext
+		// and its 128-bit tag; the key is PBKDF2's. The salt and vector given are the fixed ones of earlier data.
 		private string GetPasswordBytesEncrypt(string value, char[] password, string salt, string vector, string hash, int iterations)
 		{
-			byte[] saltValueBytes = Encoding.ASCII.GetBytes(salt);
+			byte[] saltValueBytes = GenerateRandomHexKey(16);
 			byte[] valueBytes = Encoding.UTF8.GetBytes(value);
-			byte[] ivValueBytes = Encoding.ASCII.GetBytes(vector);
+			byte[] ivValueBytes = GenerateRandomHexKey(12);
 
-			byte[] passwordKeyBytes = new PasswordDeriveBytes(Encoding.UTF8.GetBytes(password), saltValueBytes, hash, iterations)
-									  .GetBytes(_keySize / 8);
+			byte[] passwordKeyBytes = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), saltValueBytes, iterations, new HashAlgorithmName(hash), _keySize / 8);
 
 			CcmBlockCipher cipher = new CcmBlockCipher(new AesEngine());
-			cipher.Init(true, new AeadParameters(new KeyParameter(passwordKeyBytes), 48, ivValueBytes.Take(12).ToArray(), Encoding.UTF8.GetBytes("Additional authenticated data")));
+			cipher.Init(true, new AeadParameters(new KeyParameter(passwordKeyBytes), 128, ivValueBytes, Encoding.UTF8.GetBytes("Additional authenticated data")));
 
 			int size = (valueBytes.Length);
 
-			string srvdata = Convert.ToBase64String(cipher.ProcessPacket(valueBytes, 0, size));
+			string srvdata = Convert.ToBase64String(saltValueBytes.Concat(ivValueBytes).Concat(cipher.ProcessPacket(valueBytes, 0, size)).ToArray());
 
 			return srvdata;
 		}
@@ -324,6 +327,18 @@ namespace MIRINOR.Common.Helpers
 			byte[] vectorBytes = Encoding.ASCII.GetBytes(vector);
 			byte[] saltBytes = Encoding.ASCII.GetBytes(salt);
 			byte[] valueBytes = Convert.FromBase64String(value);
+			try
+			{
+				// as GetPasswordBytesEncrypt writes it: salt, nonce, then the ciphertext and its 128-bit tag
+				CcmBlockCipher cipherN = new CcmBlockCipher(new AesEngine());
+				cipherN.Init(false, new AeadParameters(new KeyParameter(Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), valueBytes.Take(16).ToArray(), iterations, new HashAlgorithmName(hash), _keySize / 8)),
+					128, valueBytes.Skip(16).Take(12).ToArray(), Encoding.UTF8.GetBytes("Additional authenticated data")));
+				return Encoding.UTF8.GetString(cipherN.ProcessPacket(valueBytes, 28, valueBytes.Length - 28));
+			}
+			catch (Exception)
+			{
+				// written before with the fixed salt and vector: read below
+			}
 			byte[] passwordKeyBytes = new PasswordDeriveBytes(password, saltBytes, hash, iterations).GetBytes(_keySize / 8);
 
 			CcmBlockCipher cipherD = new CcmBlockCipher(new AesEngine());

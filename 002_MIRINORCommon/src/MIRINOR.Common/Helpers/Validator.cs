@@ -334,7 +334,7 @@ namespace MIRINOR.Common.Helpers
 				return false;
 			}
 
-			if (!domain.EndsWith("gov.sg"))
+			if (domain != "gov.sg" && !domain.EndsWith(".gov.sg"))
 			{
 				return false;
 			}
