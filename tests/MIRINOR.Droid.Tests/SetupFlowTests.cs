@@ -87,11 +87,11 @@ namespace MIRINOR.Droid.Tests
             Assert.NotNull(account);
 
             d.Tap("btnCancelOTP");
-            FillRegistration("91234567");
+            FillRegistration("91234567 ", "91234567");
             d.Tap("nextbtn");
             Assert.Contains("+65 91234567", Text("OTPText"));
             Assert.Same(account, ams.Find("17051990", "91234567"));
-            Assert.Equal(2, ams.SentSms.Count);
+            Assert.Equal(new[] { "91234567", "91234567" }, ams.SentSms.Select(s => s.To));
         }
 
         [Fact]
@@ -132,6 +132,7 @@ namespace MIRINOR.Droid.Tests
             d.Type("nrictxt", "S1234567D");
             d.Type("confirmmobiletxt", "87654321");
             Assert.NotEqual(Android.Views.ViewStates.Visible, d.View("nricerror").Visibility);
+            d.Type("nrictxt", " s1234567d ");
             d.Tap("chktc");
             d.Tap("nextbtn");
             Assert.Contains("+65 87654321", Text("OTPText"));
@@ -197,7 +198,12 @@ namespace MIRINOR.Droid.Tests
             d.Type("authenticationpass", "abcd1234");
             EmailSender.Port = StubHttpServer.FreePort();
             d.Tap("btnSendEmail");
-            Assert.StartsWith("Sorry we could not send the email directly.", LastToast);
+            Assert.Equal("Send mail...", d.Dialog.Title);
+            Assert.Contains("EMAIL=tan@tech.gov.sg", d.Dialog.Message);
+            Assert.EndsWith("/configuration.txt", d.Dialog.Message);
+            var attached = File.ReadAllText(Path.Combine(data, "files", "content", "configuration.txt"));
+            Assert.Equal(ams.Find("17051990", "91234567").Password, SecurityHelper.Instance.DecryptWifiConfig(attached, "abcd1234").password);
+            d.PressButton("Cancel");
 
             using var smtp = new SmtpServer();
             EmailSender.Port = smtp.Port;

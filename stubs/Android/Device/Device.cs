@@ -232,6 +232,16 @@ namespace AndroidDevice
 
         internal void StartActivity(Intent intent)
         {
+            if (intent.Action == "android.intent.action.CHOOSER")
+            {
+                // The system's chooser: what the target intent hands over, and no app on this device to take it.
+                var target = (Intent)intent.extras["android.intent.extra.INTENT"];
+                var chooser = new Dialog(null) { title = (string)intent.extras["android.intent.extra.TITLE"],
+                    message = target.Action + " " + target.type + ": " + string.Join(", ", target.extras.Select(e => e.Key.Substring(e.Key.LastIndexOf('.') + 1) + "=" + (e.Value is string[] a ? string.Join(";", a) : e.Value))) };
+                chooser.buttons.Add(("Cancel", () => { }));
+                Post(() => ShowDialog(chooser));
+                return;
+            }
             if (intent.Component == null) throw new InvalidOperationException("No Activity found to handle Intent { act=" + intent.Action + " }");
             Post(() => Launch(intent));
         }

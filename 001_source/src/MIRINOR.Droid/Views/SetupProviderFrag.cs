@@ -196,7 +196,7 @@ namespace MIRINOR.Droid.Views
 						return;
 			    	}
 
-					string mobile = mobiletxt.Text;
+					string mobile = mobiletxt.Text.Trim();
 					if (mobile.StartsWith ("+65"))
 					{
 						mobile = mobile.Substring (3).Trim();
@@ -222,7 +222,7 @@ namespace MIRINOR.Droid.Views
                     UserRegistrationModel model = null;
                     Task t = new Task(delegate
                     {
-                        model = (UserRegistrationModel)AmsHelper.Instance.ValidateAndRegisterAccount(nrictxt.Text, mobile, provider, WirelessSGConfig.AutoRegisterUserToAms);
+                        model = (UserRegistrationModel)AmsHelper.Instance.ValidateAndRegisterAccount(nrictxt.Text.Trim().ToUpper(), mobile, provider, WirelessSGConfig.AutoRegisterUserToAms);
 
                     });
                     t.ContinueWith(delegate

@@ -221,7 +221,7 @@ namespace MIRINOR.Droid.Views
                         return;
                     }
 
-                    string mobile = mobiletxt.Text;
+                    string mobile = mobiletxt.Text.Trim();
                     if (mobile.StartsWith("+65"))
                     {
                         mobile = mobile.Substring(3).Trim();

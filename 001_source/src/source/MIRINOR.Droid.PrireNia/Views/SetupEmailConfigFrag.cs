@@ -33,6 +33,11 @@ namespace MIRINOR.Droid.Views
         LinearLayout continueLayout;
         ProgressDialog progress;
 
+        // The system re-creates a restored fragment through its parameterless constructor.
+        public SetupEmailConfigFrag()
+        {
+        }
+
         public SetupEmailConfigFrag(WifiConfigModel model)
         {
             this.config = model;
@@ -173,7 +178,7 @@ namespace MIRINOR.Droid.Views
                         dialog.SetCancelable(false);
                         dialog.Show();
                     }
-                    else if(emailInt != null)
+                    else if(emailInt == null)
                     {
                         ToastHelper.ShowMessage("Sorry we could not send the email directly. Please check the network connection and try again.");
                     }
