@@ -208,7 +208,7 @@ namespace MIRINOR.Droid.Views
 
         private void handleClose()
         {
-                SetupView setupView = WirelessSGApp.CurrentActivity as SetupView; ;
+                SetupView setupView = WirelessSGApp.CurrentActivity as SetupView;
                 setupView.CloseActivity();
         }
 

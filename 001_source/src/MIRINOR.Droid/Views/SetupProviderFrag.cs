@@ -222,7 +222,7 @@ namespace MIRINOR.Droid.Views
                     UserRegistrationModel model = null;
                     Task t = new Task(delegate
                     {
-                        model = (UserRegistrationModel)AmsHelper.Instance.ValidateAndRegisterAccount(nrictxt.Text.Trim().ToUpper(), mobile, provider, WirelessSGConfig.AutoRegisterUserToAms);
+                        model = AmsHelper.Instance.ValidateAndRegisterAccount(nrictxt.Text.Trim().ToUpper(), mobile, provider, WirelessSGConfig.AutoRegisterUserToAms);
 
                     });
                     t.ContinueWith(delegate

@@ -248,7 +248,7 @@ namespace MIRINOR.Droid.Views
                     UserRegistrationModel model = null;
                     Task t = new Task(delegate
                     {
-                        model = (UserRegistrationModel)AmsHelper.Instance.ValidateAndRegisterAccount(Convert.ToDateTime(dobTxt.Text), mobile, provider, WirelessSGConfig.AutoRegisterUserToAms);
+                        model = AmsHelper.Instance.ValidateAndRegisterAccount(Convert.ToDateTime(dobTxt.Text), mobile, provider, WirelessSGConfig.AutoRegisterUserToAms);
 
                     });
                     t.ContinueWith(delegate

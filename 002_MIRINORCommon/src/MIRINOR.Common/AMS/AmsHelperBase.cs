@@ -98,20 +98,14 @@ namespace MIRINOR.Common.AMS
 
 		public virtual T AmsCall<T>(Func<T> func)
 		{
-			System.Net.ServicePointManager.ServerCertificateValidationCallback =
-					(System.Net.Security.RemoteCertificateValidationCallback)Delegate.Combine(
-					System.Net.ServicePointManager.ServerCertificateValidationCallback,
-					new System.Net.Security.RemoteCertificateValidationCallback(ValidateCertificate));
+			System.Net.ServicePointManager.ServerCertificateValidationCallback += ValidateCertificate;
 			try
 			{
 				return func();
 			}
 			finally
 			{
-				System.Net.ServicePointManager.ServerCertificateValidationCallback =
-						(System.Net.Security.RemoteCertificateValidationCallback)Delegate.Remove(
-						System.Net.ServicePointManager.ServerCertificateValidationCallback,
-						new System.Net.Security.RemoteCertificateValidationCallback(ValidateCertificate));
+				System.Net.ServicePointManager.ServerCertificateValidationCallback -= ValidateCertificate;
 			}
 
 		}

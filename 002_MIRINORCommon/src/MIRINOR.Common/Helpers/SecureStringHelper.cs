@@ -22,11 +22,9 @@ namespace MIRINOR.Common.Helpers
 
         public static SecureString AppendString(this SecureString secureString, string stringToAdd)
         {
-            var s = stringToAdd;
-            for (var i = 0; i < s.Length; i++)
+            for (var i = 0; i < stringToAdd.Length; i++)
             {
-                var c = s[i];
-                secureString.AppendChar(c);
+                secureString.AppendChar(stringToAdd[i]);
             }
             return secureString;
         }

@@ -184,9 +184,7 @@ namespace MIRINOR.Common.Helpers
 		{
 			if (RemCertValCB == null)
 			{
-				System.Net.ServicePointManager.ServerCertificateValidationCallback =
-					(System.Net.Security.RemoteCertificateValidationCallback)Delegate.Combine(
-					System.Net.ServicePointManager.ServerCertificateValidationCallback, new System.Net.Security.RemoteCertificateValidationCallback(ValidateCertificate));
+				System.Net.ServicePointManager.ServerCertificateValidationCallback += ValidateCertificate;
 				RemCertValCB = System.Net.ServicePointManager.ServerCertificateValidationCallback;
 			}
 			return func();
