@@ -179,7 +179,7 @@ namespace MIRINOR.Common.Manager
 				WebClient client = new WebClient();
 				long startTime = DateTime.Now.Ticks;
 				var data = client.DownloadData(urlpath);
-				long dur = (DateTime.Now.Ticks - startTime) / TimeOutValue;
+				long dur = (DateTime.Now.Ticks - startTime) / TimeSpan.TicksPerMillisecond;
 
 				double mbps = 8 / (double)dur * 1000 * 1000;
 
