@@ -47,21 +47,21 @@ namespace MIRINOR.Droid.Common.Sms
 
         static string getOtp(SecureString ss)
         {
-            var var = SecureStringHelper.FromSecureString(ss);
+            var message = SecureStringHelper.FromSecureString(ss);
             string str = "(OTP) is";
-            int index = var.IndexOf(str);
+            int index = message.IndexOf(str);
             if (index == -1)
             {
                 return "";
             }
             index += str.Length;
-            int end = var.IndexOf(".", index);
+            int end = message.IndexOf(".", index);
             if (end == -1)
             {
                 return "";
             }
-            string otp = var.Substring(index, end - index).Trim();
-            var = null;
+            string otp = message.Substring(index, end - index).Trim();
+            message = null;
             return otp;
         }
         public override void OnReceive(Context context, Android.Content.Intent intent)

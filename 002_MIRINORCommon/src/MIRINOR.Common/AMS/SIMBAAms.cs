@@ -72,10 +72,10 @@
 				 var response = GetPostResponseAsync(url, data);
 				if (response.StatusCode == HttpStatusCode.OK)
 				{
-					 var data1 = JObject.Parse(response.Content.ReadAsStringAsync().Result);
-					 DebugLog.Log(data1.ToString());
-					 string successcode = (string)data1[@"success_code"];
-					 string statuscode = (string)data1[@"status_code"];
+					 var result = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+					 DebugLog.Log(result.ToString());
+					 string successcode = (string)result[@"success_code"];
+					 string statuscode = (string)result[@"status_code"];
 					 model.statuscode = statuscode;
 					 if (model.statuscode == AmsStatusCode.DOB_MOBILE_API_SUCCESS)
 					 {
@@ -85,9 +85,9 @@
 					 }
 					 return model;
 				 }
-				 var data2 = JObject.Parse(response.Content.ReadAsStringAsync().Result);
-				 DebugLog.Log(data2.ToString());
-				 JObject details = (JObject)data2["detail"];
+				 var error = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+				 DebugLog.Log(error.ToString());
+				 JObject details = (JObject)error["detail"];
 				 model.statuscode = (string)details[@"status_code"];
 				 model.statusmessage = (string)details[@"status_message"];
 				 if (model.statuscode == AmsStatusCode.DOB_MOBILE_TOO_MANY_REQ_OTP)
@@ -145,10 +145,10 @@
 				 var response = GetPostResponseAsync(url, data);
 				 if (response.StatusCode == HttpStatusCode.OK)
 				 {
-					 var data1 = JObject.Parse(response.Content.ReadAsStringAsync().Result);
-					 DebugLog.Log(data1.ToString());
-					 string successcode = (string)data1[@"success_code"];
-					 string statuscode = (string)data1[@"status_code"];
+					 var result = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+					 DebugLog.Log(result.ToString());
+					 string successcode = (string)result[@"success_code"];
+					 string statuscode = (string)result[@"status_code"];
 					 model.statuscode = statuscode;
 					 if (model.statuscode == AmsStatusCode.DOB_MOBILE_API_SUCCESS)
 					 {
@@ -158,9 +158,9 @@
 					 }
 					 return model;
 				 }
-				 var data2 = JObject.Parse(response.Content.ReadAsStringAsync().Result);
-				 DebugLog.Log(data2.ToString());
-				 JObject details = (JObject)data2["detail"];
+				 var error = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+				 DebugLog.Log(error.ToString());
+				 JObject details = (JObject)error["detail"];
 				 model.statuscode = (string)details[@"status_code"];
 				 model.statusmessage = (string)details[@"status_message"];
 				 if (model.statuscode == AmsStatusCode.DOB_MOBILE_NOT_EXIST_2)
@@ -220,14 +220,14 @@
 				 var wifimodel = new WifiConfigModel();
 				 if (response.StatusCode == HttpStatusCode.OK)
 				 {
-					 var data1 = JObject.Parse(response.Content.ReadAsStringAsync().Result);
-					 DebugLog.Log(data1.ToString());
+					 var result = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+					 DebugLog.Log(result.ToString());
 					 wifimodel.status = AmsStatusCode.OTP_VALIDATE_SUCCESS;
-					 wifimodel.userid = (string)data1[@"username"];
-					 string statuscode = (string)data1[@"status_code"];
+					 wifimodel.userid = (string)result[@"username"];
+					 string statuscode = (string)result[@"status_code"];
 					 wifimodel.retcode = statuscode;
-					 JObject enc_username = (JObject)data1[@"encrypted_username"];
-					 JObject enc_password = (JObject)data1[@"encrypted_password"];
+					 JObject enc_username = (JObject)result[@"encrypted_username"];
+					 JObject enc_password = (JObject)result[@"encrypted_password"];
 					 wifimodel.enc_userid = (string)enc_username[@"ciphertext"];
 					 wifimodel.enc_password = (string)enc_password[@"ciphertext"];
 					 wifimodel.enc_userid_tag = (string)enc_username[@"tag"];
@@ -240,9 +240,9 @@
 					 wifimodel.enc_password_nonce = SecurityHelper.Instance.HexArrayToString(pwbytes);
 					 return wifimodel;
 				 }
-				 var data2 = JObject.Parse(response.Content.ReadAsStringAsync().Result);
-				 DebugLog.Log(data2.ToString());
-				 JObject details = (JObject)data2["detail"];
+				 var error = JObject.Parse(response.Content.ReadAsStringAsync().Result);
+				 DebugLog.Log(error.ToString());
+				 JObject details = (JObject)error["detail"];
 				 string code = (string)details[@"status_code"];
 				 string message = (string)details[@"status_message"];
 				 wifimodel.retcode = code;

@@ -65,8 +65,8 @@ namespace MIRINOR.Common.Helpers
 					{
 						return false;
 					}
-					int nric = int.Parse(fin[i].ToString());
-					total += nric * WEIGHT[i - 1];
+					int digit = int.Parse(fin[i].ToString());
+					total += digit * WEIGHT[i - 1];
 				}
 				int offset = total % 11;
 				if (checkChar == 'F')
@@ -153,8 +153,8 @@ namespace MIRINOR.Common.Helpers
 					{
 						return false;
 					}
-					int nric2 = int.Parse(nric[i].ToString());
-					total += nric2 * WEIGHT[i - 1];
+					int digit = int.Parse(nric[i].ToString());
+					total += digit * WEIGHT[i - 1];
 				}
 				int offset = total % 11;
 				if (checkChar == 'S')

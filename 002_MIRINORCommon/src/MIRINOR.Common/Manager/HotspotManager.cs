@@ -79,20 +79,20 @@ namespace MIRINOR.Common.Manager
 			Dictionary<string, int> matchIdx = new Dictionary<string, int>();
 			foreach (HotspotItem h in hotspots)
             {
-				string km = h.lat.ToString() + "-" + h.lon.ToString();
-				if (matchIdx.ContainsKey(km))
+				string position = h.lat.ToString() + "-" + h.lon.ToString();
+				if (matchIdx.ContainsKey(position))
 				{
-					matchIdx[km] += 1;
+					matchIdx[position] += 1;
 				} else
                 {
-					matchIdx.Add(km, 1);
+					matchIdx.Add(position, 1);
                 }
              
             }
 			foreach (HotspotItem h in hotspots)
 			{
-				string km = h.lat.ToString() + "-" + h.lon.ToString();
-				h.nearby = matchIdx[km];
+				string position = h.lat.ToString() + "-" + h.lon.ToString();
+				h.nearby = matchIdx[position];
 			}
 		}
 

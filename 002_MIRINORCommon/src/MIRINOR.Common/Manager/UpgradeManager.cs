@@ -210,9 +210,9 @@ namespace MIRINOR.Common.Manager
             bool res = false;
             Version cVer = VersionHelper.MakeVersion(curversion.version);
 
-            Version p1 = VersionHelper.MakeVersion(packageVersion.version);
+            Version pVer = VersionHelper.MakeVersion(packageVersion.version);
 
-            if (p1.CompareTo(cVer) > 0)
+            if (pVer.CompareTo(cVer) > 0)
             {
                 res = true;
             }
@@ -227,9 +227,9 @@ namespace MIRINOR.Common.Manager
                 try
                 {
                     string fname = "data.txt";
-                    string fname1 = urlpath + "/" + fname;
-                    DebugLog.Log("Upgrade from: " + fname1, DebugLogLevel.TRACE);
-                    string filedata = WebHelper.GetwebResponse(fname1);
+                    string furl = urlpath + "/" + fname;
+                    DebugLog.Log("Upgrade from: " + furl, DebugLogLevel.TRACE);
+                    string filedata = WebHelper.GetwebResponse(furl);
 
                     if (string.IsNullOrWhiteSpace(filedata))
                     {
