@@ -148,7 +148,9 @@ namespace MIRINOR.Common.Tests
         [Fact]
         public void HotspotsAreFoundBySearchAndNearby()
         {
+            Assert.Empty(HotspotManager.GetHotspotGroupsBySearch("ORCHARD"));
             Update();
+            Assert.Equal("Orchard Library", Assert.Single(HotspotManager.GetAdHocGroups(1.3007m, 103.8396m)).location);
             var orchard = Assert.Single(HotspotManager.GetHotspotGroupsBySearch("ORCHARD"));
             Assert.Equal(2, orchard.count);
             Assert.Equal(2, orchard.items[0].nearby);
@@ -172,11 +174,11 @@ namespace MIRINOR.Common.Tests
         public void FaqCategoriesSearchAndAnswers()
         {
             Update();
+            Assert.StartsWith("Register in the app", FaqManager.GetAnswer("Getting Started", "How do I register?"));
             Assert.Equal(new[] { "What is Wireless@SG?", "How do I register?" }, FaqManager.GetCategoryGroups()["Getting Started"]);
             var found = FaqManager.GetCategoriesBySearch(" Wi-Fi ");
             Assert.Equal(new[] { "Getting Started", "Connecting" }, found.GetCategories());
             Assert.Equal(new[] { "Why can I not connect?" }, found.GetSubCategories("Connecting"));
-            Assert.StartsWith("Register in the app", FaqManager.GetAnswer("Getting Started", "How do I register?"));
             Assert.Equal("", FaqManager.GetAnswer("Connecting", "How do I register?"));
         }
 

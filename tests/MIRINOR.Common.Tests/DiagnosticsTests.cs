@@ -54,6 +54,8 @@ namespace MIRINOR.Common.Tests
             Assert.Equal("Download Speed Test : 12.5 Mbps\n", wifi["Speed Tests"]);
             Assert.Equal("M1 : 23 ms\n", wifi["AMS Ping Tests"]);
             Assert.False(wifi.ContainsKey("Mobile Information"));
+            Assert.False(wifi.ContainsKey("Exceptions"));
+            Assert.False(new DiagnosticsItem { diagnostic_mode = "Full", connect_mode = DiagnosticsItem.WIFI_NETWORK }.GetInfoDict().ContainsKey("Exceptions"));
 
             var mobile = Item(DiagnosticsItem.MOBILE_NETWORK, DiagnosticsItem.MODE_BASIC).GetInfoDict();
             Assert.Equal("Carrier Name : Singtel\n", mobile["Mobile Information"]);

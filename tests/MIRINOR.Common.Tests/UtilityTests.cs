@@ -44,6 +44,7 @@ namespace MIRINOR.Common.Tests
             Assert.InRange(km, 7.5, 8.0);
             Assert.Equal(km / 1.609344, LocationHelper.distance(1.3521, 103.8198, 1.2903, 103.8520, 'M'), 6);
             Assert.Equal(km / 1.609344 * 0.8684, LocationHelper.distance(1.3521, 103.8198, 1.2903, 103.8520, 'N'), 6);
+            Assert.Equal(0, LocationHelper.distance(1.2905, 103.8520, 1.2905, 103.8520));
             Assert.Equal(-1, LocationHelper.distance(0, 0, 1.29, 103.85));
             Assert.Equal(-1, LocationHelper.distance(1.29, 103.85, 0, 0));
         }

@@ -31,6 +31,7 @@ namespace MIRINOR.Common.Tests
             Assert.True(Validator.IsMobileValid("81234567"));
             Assert.False(Validator.IsMobileValid("61234567"));
             Assert.False(Validator.IsMobileValid("9123456"));
+            Assert.False(Validator.IsMobileValid("|1234567"));
             Assert.True(Validator.isEmailValid("a@b"));
             Assert.False(Validator.isEmailValid("ab"));
             Assert.False(Validator.isEmailValid("a@"));

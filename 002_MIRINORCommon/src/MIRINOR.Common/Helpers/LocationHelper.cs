@@ -16,7 +16,7 @@ namespace MIRINOR.Common.Helpers
             }
             double theta = lon1 - lon2;
             double dist = Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2)) + Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta));
-            dist = Math.Acos(dist);
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = rad2deg(dist);
             dist = dist * 60 * 1.1515;
             if (unit == 'K')

@@ -147,23 +147,25 @@ namespace MIRINOR.Common.Helpers
 		public string DecryptRSA(string b64Encoded)
 		{
 			RSAParameters privateKey = DecodeRSAPrivateKey();
-			RSACryptoServiceProvider crypto = new RSACryptoServiceProvider();
-			crypto.ImportParameters(privateKey);
-
-			byte[] plainBytes;
-			byte[] encryptedData = Convert.FromBase64String(b64Encoded);
-
-			try
+			using (RSACryptoServiceProvider crypto = new RSACryptoServiceProvider())
 			{
-				plainBytes = crypto.Decrypt(encryptedData, RSAEncryptionPadding.OaepSHA1);
-			}
-			catch (Exception ex)
-			{
-				DebugLog.Log("DecryptRSA Exception: " + ex.Message, DebugLogLevel.FATAL);
-				return null;
-			}
+				crypto.ImportParameters(privateKey);
 
-			return Encoding.Unicode.GetString(plainBytes);
+				byte[] plainBytes;
+				byte[] encryptedData = Convert.FromBase64String(b64Encoded);
+
+				try
+				{
+					plainBytes = crypto.Decrypt(encryptedData, RSAEncryptionPadding.OaepSHA1);
+				}
+				catch (Exception ex)
+				{
+					DebugLog.Log("DecryptRSA Exception: " + ex.Message, DebugLogLevel.FATAL);
+					return null;
+				}
+
+				return Encoding.Unicode.GetString(plainBytes);
+			}
 		}
 
 		public string Decrypt(string encryptedText)
@@ -179,22 +181,24 @@ namespace MIRINOR.Common.Helpers
 
 		public string EncryptRSA(string plainTextData, RSAParameters key)
 		{
-			RSACryptoServiceProvider crypto = new RSACryptoServiceProvider();
-			crypto.ImportParameters(key);
-			byte[] plainBytes = Encoding.Unicode.GetBytes(plainTextData);
-			byte[] encryptedBytes;
-
-			try
+			using (RSACryptoServiceProvider crypto = new RSACryptoServiceProvider())
 			{
-				encryptedBytes = crypto.Encrypt(plainBytes, RSAEncryptionPadding.OaepSHA1);
-			}
-			catch (Exception ex)
-			{
-				DebugLog.Log("EncryptRSA Exception: " + ex.Message, DebugLogLevel.FATAL);
-				return null;
-			}
+				crypto.ImportParameters(key);
+				byte[] plainBytes = Encoding.Unicode.GetBytes(plainTextData);
+				byte[] encryptedBytes;
 
-			return Convert.ToBase64String(encryptedBytes);
+				try
+				{
+					encryptedBytes = crypto.Encrypt(plainBytes, RSAEncryptionPadding.OaepSHA1);
+				}
+				catch (Exception ex)
+				{
+					DebugLog.Log("EncryptRSA Exception: " + ex.Message, DebugLogLevel.FATAL);
+					return null;
+				}
+
+				return Convert.ToBase64String(encryptedBytes);
+			}
 		}
 
 
@@ -225,9 +229,10 @@ namespace MIRINOR.Common.Helpers
 				string json = JsonConvert.SerializeObject(config);
 				return EncryptAES(json, password);
 			}
-			catch
+			catch (Exception ex)
 			{
-				return "";
+				DebugLog.Log("EncryptWifiConfig Exception: " + ex.Message, DebugLogLevel.FATAL);
+				throw;
 			}
 		}
 		public string EncryptWifiConfig(RemoteWifiConfig config, char[] password)
@@ -238,9 +243,10 @@ namespace MIRINOR.Common.Helpers
 
 				return EncryptAESCCM(json, password, _salt, _vector);
 			}
-			catch
+			catch (Exception ex)
 			{
-				return "";
+				DebugLog.Log("EncryptWifiConfig Exception: " + ex.Message, DebugLogLevel.FATAL);
+				throw;
 			}
 		}
 		public RemoteWifiConfig DecryptWifiConfig(string encconfig, string password)

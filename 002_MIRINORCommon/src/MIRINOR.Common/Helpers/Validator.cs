@@ -101,7 +101,7 @@ namespace MIRINOR.Common.Helpers
 		/// @return
 		public static bool IsMobileValid(string mobile)
 		{
-			return Regex.IsMatch(mobile, @"^[9|8]\d{7}$");
+			return Regex.IsMatch(mobile, @"^[98]\d{7}$");
 		}
 
 		/// <summary>

@@ -50,17 +50,19 @@ namespace MIRINOR.Common.Helpers
 			Stream requestStream = webReq.GetRequestStream();
 			requestStream.Write(bytes, 0, bytes.Length);
 			requestStream.Close();
-			HttpWebResponse httpWebResponse = (HttpWebResponse)webReq.GetResponse();
-			StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream());
-			string retVal = streamReader.ReadToEnd();
-			DebugLog.Log(retVal);
-			XmlDocument xmlDocument = new XmlDocument();
-			xmlDocument.XmlResolver = null;
-			xmlDocument.LoadXml(retVal);
-			string innerText = xmlDocument.InnerText;
-			streamReader.Close();
-			httpWebResponse.Close();
-			return innerText;
+			using (HttpWebResponse httpWebResponse = (HttpWebResponse)webReq.GetResponse())
+			using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream()))
+			{
+				string retVal = streamReader.ReadToEnd();
+				DebugLog.Log(retVal);
+				XmlDocument xmlDocument = new XmlDocument();
+				xmlDocument.XmlResolver = null;
+				xmlDocument.LoadXml(retVal);
+				string innerText = xmlDocument.InnerText;
+				streamReader.Close();
+				httpWebResponse.Close();
+				return innerText;
+			}
 		}
 
 		public static bool SaveImage(string url, string path)
@@ -100,6 +102,7 @@ namespace MIRINOR.Common.Helpers
 					}
 				}
 
+				using (lxResponse)
 				using (MemoryStream memoryStream = new MemoryStream())
 				{
 					lxResponse.CopyTo(memoryStream);

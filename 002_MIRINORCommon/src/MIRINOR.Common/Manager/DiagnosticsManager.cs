@@ -33,11 +33,15 @@ namespace MIRINOR.Common.Manager
 			try
 			{
 				HttpWebRequest requestrp = HttpWebRequest.Create("https://wtfismyip.com/text") as HttpWebRequest;
-				HttpWebResponse responserp = requestrp.GetResponse() as HttpWebResponse;
-				if (responserp.StatusCode == HttpStatusCode.OK)
+				using (HttpWebResponse responserp = requestrp.GetResponse() as HttpWebResponse)
 				{
-					StreamReader sr = new StreamReader(responserp.GetResponseStream());
-					return sr.ReadToEnd().Replace("\n", "");
+					if (responserp.StatusCode == HttpStatusCode.OK)
+					{
+						using (StreamReader sr = new StreamReader(responserp.GetResponseStream()))
+						{
+							return sr.ReadToEnd().Replace("\n", "");
+						}
+					}
 				}
 			}
 			catch (Exception ex)
@@ -73,7 +77,7 @@ namespace MIRINOR.Common.Manager
 						if (!string.IsNullOrWhiteSpace(output) && output == "\"pong\"")
 						{
 							TimeSpan diff = d1.Subtract(d0);
-							Value = string.Format("{0} ms", diff.Milliseconds);
+							Value = string.Format("{0} ms", (int)diff.TotalMilliseconds);
 						}
 
 						sr.Close();
@@ -148,7 +152,7 @@ namespace MIRINOR.Common.Manager
 			{
 				System.Net.NetworkInformation.Ping ping = new System.Net.NetworkInformation.Ping();
 				System.Net.NetworkInformation.PingReply pingResult = ping.Send("8.8.8.8");
-				if (pingResult.RoundtripTime < TimeOutValue)
+				if (pingResult.RoundtripTime < TimeOutValue && pingResult.RoundtripTime > 0)
 				{
 					item.common_google_ping = pingResult.RoundtripTime.ToString() + "ms";
 				}

@@ -171,6 +171,10 @@ namespace MIRINOR.Common.Manager
 
 		public static string GetAnswer(string cat, string question)
 		{
+			if (faqList == null)
+			{
+				InitFaq();
+			}
 			FaqItem faq = faqList.Find(x => x.category == cat && x.question == question);
             if (faq != null)
             {

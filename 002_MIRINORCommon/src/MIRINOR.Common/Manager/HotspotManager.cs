@@ -31,6 +31,7 @@ namespace MIRINOR.Common.Manager
 		private static void CreateEmptyHotspot()
 		{
 			hotspots = new List<HotspotItem>();
+			groups = new List<HotspotGroupItem>();
 		}
 
 		private static void InitHotspots()
@@ -168,6 +169,7 @@ namespace MIRINOR.Common.Manager
 
 		public static List<HotspotGroupItem> GetAdHocGroups(decimal lat, decimal lng)
         {
+			InitHotspots();
 			List<HotspotGroupItem> matches = new List<HotspotGroupItem>();
 			foreach (HotspotGroupItem g in groups)
             {

@@ -219,7 +219,7 @@ namespace MIRINOR.Common.Model
                 }
             }
 
-            if(exception != "")
+            if(!string.IsNullOrEmpty(exception))
             {
                 dict.Add("Exceptions", exception);
             }

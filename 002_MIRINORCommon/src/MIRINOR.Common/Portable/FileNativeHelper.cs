@@ -123,7 +123,7 @@ namespace MIRINOR.Common.Portable
             }
             catch (Exception e)
             {
-                e.ToString();
+                DebugLog.Log("SaveBaseFile Exception: " + e.Message, DebugLogLevel.ERROR);
                 return false;
             }
         }

@@ -32,6 +32,9 @@ namespace MIRINOR.Common.Portable
 
         public bool Running { get; set; }
 
+        // Each Start begins a new run; a run loop left sleeping by Pause ends when it sees a later run.
+        private int run;
+
         public void Start(TimeoutPolicy policy = TimeoutPolicy.Long)
         {
             if (TimeProvider == null)
@@ -51,9 +54,10 @@ namespace MIRINOR.Common.Portable
             if (!Running)
             {
                 Running = true;
+                int current = ++run;
 
                 // Fire and forget Run
-                Task.Run(() => Run());
+                Task.Run(() => Run(current));
             }
         }
 
@@ -65,10 +69,10 @@ namespace MIRINOR.Common.Portable
         /// <summary>
         /// Runs the timer.
         /// </summary>
-        private void Run()
+        private void Run(int current)
         {
             bool is_timeout = false;
-            while (is_timeout == false && Running == true)
+            while (is_timeout == false && Running == true && current == run)
             {
                 // Check lastActivity
                 var lastActivity = this.TimeProvider();
@@ -82,7 +86,7 @@ namespace MIRINOR.Common.Portable
                 }
             }
 
-            if (is_timeout == true && Running == true)
+            if (is_timeout == true && Running == true && current == run)
             {
                 Running = false;
 

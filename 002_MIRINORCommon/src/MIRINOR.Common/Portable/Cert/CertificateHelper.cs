@@ -11,6 +11,7 @@ namespace MIRINOR.Common.Portable.Cert
     {
         public static ICertificateHelper fm;
         private static Dictionary<string, byte[]> decryptedCertsDict;
+        private static readonly object certsLock = new object();
 
         private static Dictionary<TelcoEnum, string> issuerNamesDict = new Dictionary<TelcoEnum, string> {
             {TelcoEnum.M1,"CN=Entrust Root Certification Authority - G2, OU=\"(c) 2009 Entrust, Inc. - for authorized use only\", OU=See www.entrust.net/legal-terms, O=\"Entrust, Inc.\", C=US" },{TelcoEnum.Singtel,"CN=Entrust Root Certification Authority - G2, OU=\"(c) 2009 Entrust, Inc. - for authorized use only\", OU=See www.entrust.net/legal-terms, O=\"Entrust, Inc.\", C=US" },{TelcoEnum.StarHub,"CN=Entrust Root Certification Authority - G2, OU=\"(c) 2009 Entrust, Inc. - for authorized use only\", OU=See www.entrust.net/legal-terms, O=\"Entrust, Inc.\", C=US" },{TelcoEnum.SIMBA,"CN=ISRG Root X1, O=Internet Security Research Group, C=US" },{TelcoEnum.LORBEFEN,"CN=ISRG Root X1, O=Internet Security Research Group, C=US" }
@@ -52,24 +53,27 @@ namespace MIRINOR.Common.Portable.Cert
                         bundledCertName = "lorbefen.dat";
                         break;
                 }
-                if (decryptedCertsDict == null)
-                {
-                    decryptedCertsDict = new Dictionary<string, byte[]>();
-                }
                 bool valid = false;
-                string encodedCert = CertificateHelper.GetBundledCertificate(bundledCertName);
-                if (decryptedCertsDict.ContainsKey(bundledCertName))
+                lock (certsLock)
                 {
-                    var bytes = decryptedCertsDict[bundledCertName];
-                    if (bytes != null)
+                    if (decryptedCertsDict == null)
                     {
-                        certBytes = bytes;
+                        decryptedCertsDict = new Dictionary<string, byte[]>();
                     }
-                }
-                else
-                {
-                    certBytes = SecurityHelper.Instance.DeCryptToByteArray(encodedCert);
-                    decryptedCertsDict.Add(bundledCertName, certBytes);
+                    string encodedCert = CertificateHelper.GetBundledCertificate(bundledCertName);
+                    if (decryptedCertsDict.ContainsKey(bundledCertName))
+                    {
+                        var bytes = decryptedCertsDict[bundledCertName];
+                        if (bytes != null)
+                        {
+                            certBytes = bytes;
+                        }
+                    }
+                    else
+                    {
+                        certBytes = SecurityHelper.Instance.DeCryptToByteArray(encodedCert);
+                        decryptedCertsDict.Add(bundledCertName, certBytes);
+                    }
                 }
 
                 byte[] rootCABytes = rootCA.GetRawCertData();
