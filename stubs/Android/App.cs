@@ -85,6 +85,8 @@ namespace Android.App
 
         protected virtual void OnPause() { }
 
+        protected virtual void OnDestroy() { }
+
         public virtual void OnBackPressed() => Finish();
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
@@ -121,6 +123,8 @@ namespace Android.App
             OnResume();
             OnPostResume();
         }
+
+        internal void PerformDestroy() => OnDestroy();
 
         internal void PerformPause()
         {

@@ -75,6 +75,8 @@ namespace Android.Content
             return null;
         }
 
+        public void UnregisterReceiver(BroadcastReceiver receiver) => Device.Of.UnregisterReceiver(receiver);
+
         public void GrantUriPermission(string toPackage, Android.Net.Uri uri, ActivityFlags modeFlags)
         {
             Device.Of.UriGrants.Add(toPackage + " " + uri);

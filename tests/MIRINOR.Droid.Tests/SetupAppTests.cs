@@ -37,6 +37,8 @@ namespace MIRINOR.Droid.Tests
             var d = Boot();
             Assert.IsType<SetupView>(d.CurrentActivity);
             Assert.Contains("WebView #termswebview url=file:///android_asset/termsofuse.html \"", d.Screen());
+            d = Boot();
+            Assert.Contains("termswebview", d.Screen());
             d.Tap("acceptbtn");
             Assert.NotNull(d.View("setup_welcome_btn_next"));
 

@@ -127,11 +127,12 @@ namespace MIRINOR.Droid.Tests
             d.Run(((SetupView)d.CurrentActivity).ShowProviderFragment);
             d.WaitIdle();
             d.Type("nrictxt", "S1234567A");
-            d.Type("mobiletxt", "87654321");
+            d.Type("mobiletxt", " 87654321 ");
             Assert.Equal(Android.Views.ViewStates.Visible, d.View("nricerror").Visibility);
             d.Type("nrictxt", "S1234567D");
             d.Type("confirmmobiletxt", "87654321");
             Assert.NotEqual(Android.Views.ViewStates.Visible, d.View("nricerror").Visibility);
+            Assert.NotEqual(Android.Views.ViewStates.Visible, d.View("mobileerror").Visibility);
             d.Type("nrictxt", " s1234567d ");
             d.Tap("chktc");
             d.Tap("nextbtn");
@@ -160,7 +161,8 @@ namespace MIRINOR.Droid.Tests
             d.Tap("btnRestartEmail");
             FillRegistration("98765432");
             d.Tap("nextbtn");
-            for (var i = 0; i < 4; i++) EnterOtp("000000" == ams.LastOtp("98765432") ? "000001" : "000000");
+            for (var i = 0; i < 5; i++) EnterOtp("000000" == ams.LastOtp("98765432") ? "000001" : "000000");
+            Assert.Equal(AmsStatusCode.STR_OTP_INVALID, LastToast);
             EnterOtp(ams.LastOtp("98765432"));
             Assert.Equal(AmsStatusCode.STR_EXCEED_MAX_TRIES, LastToast);
             Assert.NotNull(d.View("nextbtn"));
@@ -179,6 +181,10 @@ namespace MIRINOR.Droid.Tests
             Assert.Equal(ams.LastOtp("91234567"), d.Run(() => ((Pinview)d.View("pinView")).Value));
             d.Tap("btnNextOTP");
             Assert.NotNull(d.View("authenticationemail"));
+            d.Back();
+            d.PressButton("Exit");
+            Assert.False(d.Running);
+            Assert.DoesNotContain(d.Log, l => l.Contains("leaked IntentReceiver"));
         }
 
         [Fact]

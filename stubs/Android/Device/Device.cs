@@ -265,6 +265,8 @@ namespace AndroidDevice
             bool top = Top == activity;
             activity.PerformPause();
             activity.finished = true;
+            activity.PerformDestroy();
+            ReleaseReceivers(activity);
             lock (activities) activities.Remove(activity);
             dialogs.RemoveAll(d => d.owner == activity);
             if (snackbar?.view.AttachedWindow == null) snackbar = null;
@@ -364,6 +366,27 @@ namespace AndroidDevice
         internal void RegisterReceiver(Context context, BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (receivers) receivers.Add((context, receiver, filter));
+        }
+
+        internal void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers)
+            {
+                if (receivers.RemoveAll(r => r.Receiver == receiver) == 0) throw new ArgumentException("Receiver not registered: " + receiver.GetType().FullName);
+            }
+        }
+
+        // As Android does when an activity is destroyed: what it left registered is unregistered and logged as leaked.
+        private void ReleaseReceivers(Activity activity)
+        {
+            lock (receivers)
+            {
+                foreach (var (context, receiver, filter) in receivers.Where(r => r.Context == activity).ToList())
+                {
+                    lock (Log) Log.Add("E/ActivityThread: Activity " + activity.GetType().FullName + " has leaked IntentReceiver " + receiver.GetType().FullName + ". Are you missing a call to unregisterReceiver()?");
+                    receivers.Remove((context, receiver, filter));
+                }
+            }
         }
 
         private void Broadcast(Intent intent)

@@ -109,7 +109,7 @@ namespace MIRINOR.Droid.Common.Sms
             }
             catch (Exception exception)
             {
-                exception.ToString();
+                Logger.Log(exception, false);
             }
         }
     }

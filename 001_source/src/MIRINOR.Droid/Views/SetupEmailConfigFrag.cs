@@ -153,15 +153,16 @@ namespace MIRINOR.Droid.Views
 
                     
                 }
-                catch
+                catch (Exception exp)
                 {
+                    AppCenterHelper.addException(exp);
                     sent = false;
                 }
             });
             task.ContinueWith((t) =>
             {
                 progress.Dismiss();
-                Activity.RunOnUiThread(() =>
+                Activity?.RunOnUiThread(() =>
                 {
                     if (sent)
                     {

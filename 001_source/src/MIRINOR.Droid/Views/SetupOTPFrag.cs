@@ -86,7 +86,7 @@ namespace MIRINOR.Droid.Views
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            Activity.RunOnUiThread(() =>
+            Activity?.RunOnUiThread(() =>
             {
             countdown--;
             if (countdown == 0)
@@ -157,7 +157,7 @@ namespace MIRINOR.Droid.Views
 
             retryCount--;
 
-            if (retryCount <= 0)
+            if (retryCount < 0)
             {
                 UnhookTimer();
                 ToastHelper.ShowMessage(AmsStatusCode.STR_EXCEED_MAX_TRIES);
@@ -180,7 +180,7 @@ namespace MIRINOR.Droid.Views
             task.Unwrap().ContinueWith((t) =>
             {
                 progress.Dismiss();
-                Activity.RunOnUiThread(() =>
+                Activity?.RunOnUiThread(() =>
                 {
                     if (config != null)
                     {

@@ -148,7 +148,7 @@ namespace MIRINOR.Droid.Views
 			}
 			else
 			{
-				string text = mobiletxt.Text;
+				string text = mobiletxt.Text.Trim();
 				if (text.StartsWith ("+65"))
 				{
 					text = text.Substring (3);
@@ -228,7 +228,7 @@ namespace MIRINOR.Droid.Views
                     t.ContinueWith(delegate
                     {
                         progress.Dismiss();
-                        Activity.RunOnUiThread(() =>
+                        Activity?.RunOnUiThread(() =>
                         {
                             if (model != null)
                             {

@@ -2,6 +2,7 @@ using Android.OS;
 using Android.Views;
 using Android.Webkit;
 using Android.Widget;
+using MIRINOR.Common.Portable;
 
 namespace MIRINOR.Droid.Views
 {
@@ -31,6 +32,9 @@ namespace MIRINOR.Droid.Views
 
         private void Acceptbtn_Click(object sender, System.EventArgs e)
         {
+            // Terms accepted: the first run is complete. Recognized in subsequent runs.
+            PreferenceHelper.AddOrUpdateValue("firstrun", false);
+
             var cact = WirelessSGApp.CurrentActivity;
             if (cact is SetupView)
             {

@@ -57,9 +57,6 @@ namespace MIRINOR.Droid.Views
 
             if (isFirstRun())
             {
-                // Completed first run. Recognized in subsequent runs.
-                PreferenceHelper.AddOrUpdateValue("firstrun", false);
-
                 ShowFragment("Terms");
             }
             else
@@ -94,6 +91,16 @@ namespace MIRINOR.Droid.Views
         protected override void OnPause()
         {
             base.OnPause();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (smsReceiver != null)
+            {
+                UnregisterReceiver(smsReceiver);
+                smsReceiver = null;
+            }
+            base.OnDestroy();
         }
 
         public void ShowWelcomeFragment()
